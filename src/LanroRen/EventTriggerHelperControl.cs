@@ -855,16 +855,18 @@ namespace LanroRen
                 // writes timeSpinner.Value; that handler also guards its own write.
                 spinnerChanging = true;
 
+                // The widget gets the typed value first, so the nested handler re-signs that
+                // value rather than the old one.
+                if (m_UpdateWidgetCallback != null)
+                {
+                    m_UpdateWidgetCallback(m_Widget,(float)s.Value, s.Spinning);
+                }
+
                 // A zero value leaves the checkbox unchanged, since it has no sign.
                 if (s.Value < 0 && !relativeToEndCheckBox.Checked)
                     relativeToEndCheckBox.Checked = true;
                 else if (s.Value > 0 && relativeToEndCheckBox.Checked)
                     relativeToEndCheckBox.Checked = false;
-
-                if (m_UpdateWidgetCallback != null)
-                {
-                    m_UpdateWidgetCallback(m_Widget,(float)s.Value, s.Spinning);
-                }
 
                 spinnerChanging = false;
             }
@@ -944,6 +946,9 @@ namespace LanroRen
                 // The flag write, the acyclic reset and the widget update form one undo step.
                 hkUndoSystem.BeginGroup("Relative To End Value Changed");
                 this.SetWidgetObjectProperty(relativeToEndCheckBox.Checked, "UseRelativeToEnd");
+                // Set before acyclic is cleared, because the nested handler's rebuild refreshes
+                // the checkbox and the first trigger's flag from the widget.
+                m_Widget.m_negated = relativeToEndCheckBox.Checked;
 
                 // Clearing acyclic runs acyclicCheckBox_CheckedChanged nested inside this undo
                 // group.
@@ -957,7 +962,6 @@ namespace LanroRen
                     // Only the sign is taken from the checkbox: a widget value of 0.4 becomes -0.4
                     // when checked and 0.4 when unchecked.
                     float val = (relativeToEndCheckBox.Checked) ? -System.Math.Abs(m_Widget.Value) : System.Math.Abs(m_Widget.Value);
-                    m_Widget.m_negated = relativeToEndCheckBox.Checked;
 
                     if (m_UpdateWidgetCallback != null)
                     {
