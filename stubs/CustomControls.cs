@@ -42,6 +42,20 @@ namespace CustomControls
             get { return false; }
         }
 
+        /// <summary>
+        /// Steps after the arrow button has finished its own mouse handling, so that a ValueChanged
+        /// handler may dispose this spinner.
+        /// </summary>
+        public override void UpButton()
+        {
+            BeginInvoke(new MethodInvoker(delegate { base.UpButton(); }));
+        }
+
+        public override void DownButton()
+        {
+            BeginInvoke(new MethodInvoker(delegate { base.DownButton(); }));
+        }
+
         public void SetDecimalPlaces(int places)
         {
             DecimalPlaces = places;
