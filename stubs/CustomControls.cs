@@ -63,6 +63,7 @@ namespace CustomControls
 
         protected override void UpdateEditText()
         {
+            ChangingText = true;
             Text = (Value * m_ValueMultiplier).ToString("F" + DecimalPlaces);
         }
 

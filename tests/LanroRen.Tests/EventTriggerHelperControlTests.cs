@@ -496,16 +496,21 @@ namespace LanroRen.Tests
         [Fact]
         public void J13_ShowsTimeInOtherUnits()
         {
-            Show(Trigger(0, m_Jump, null, 0.5f), Trigger(1, m_Jump, null, 0.5f));
+            Show(Trigger(0, m_Jump, null, 0.25f), Trigger(1, m_Jump, null, 0.25f));
             Click(Find<CheckBox>("expandButton"));
             m_Panel.UpdateTimeMultiplierControls(30, true);
             foreach (hkSpinnerControl s in new[] { Find<hkSpinnerControl>("timeSpinner"), Rows[1].timeSpinner })
             {
-                Assert.Equal("15", s.Text);
-                Assert.Equal(0.5m, s.Value);
+                Assert.Equal("8", s.Text);
+                Assert.Equal(0.25m, s.Value);
             }
+            // Showing the rounded frame count does not write it back into the time.
+            Assert.Equal(0.25f, m_Widget.Value);
+            Assert.Equal(0.25f, ((hkEventTrigger)m_Widget.ParentObj).Time);
+            Assert.Empty(m_Updates);
+            Assert.Empty(m_Splits);
             m_Panel.UpdateTimeMultiplierControls(2, false);
-            Assert.Equal("1.00000", Rows[0].timeSpinner.Text);
+            Assert.Equal("0.50000", Rows[0].timeSpinner.Text);
             Assert.Equal(5, Find<hkSpinnerControl>("timeSpinner").DecimalPlaces);
         }
 
