@@ -14,6 +14,17 @@ namespace CustomControls
     {
         private decimal m_ValueMultiplier = 1;
 
+        /// <summary>
+        /// Passes a click on the text box or the arrows on as a click on the spinner.
+        /// </summary>
+        public hkSpinnerControl()
+        {
+            foreach (Control part in Controls)
+            {
+                part.Click += delegate { OnClick(System.EventArgs.Empty); };
+            }
+        }
+
         public decimal CurrentMin { get; set; }
         public decimal CurrentMax { get; set; }
         public decimal DefaultMin { get; set; }

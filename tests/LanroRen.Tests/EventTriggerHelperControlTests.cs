@@ -455,7 +455,8 @@ namespace LanroRen.Tests
         public void J11_ClicksReportTheWidget()
         {
             Show(Trigger(0, m_Jump, null, 0.5f));
-            foreach (Control c in new Control[] { Find<Control>("timeSpinner"), Find<Control>("eventNameTextBox"), Find<Control>("selectedClips") })
+            Control spinner = Find<Control>("timeSpinner");
+            foreach (Control c in new Control[] { spinner.Controls[0], spinner.Controls[1], Find<Control>("eventNameTextBox"), Find<Control>("selectedClips") })
             {
                 m_Selected = null;
                 Click(c);
