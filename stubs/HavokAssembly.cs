@@ -257,6 +257,11 @@ namespace HavokAssembly
             s_Receivers.Add(receiver);
         }
 
+        public static void RemoveReceiver(Callback receiver)
+        {
+            s_Receivers.Remove(receiver);
+        }
+
         public static void Broadcast(object sender, string message, object parm1, object parm2, object parm3)
         {
             foreach (Callback receiver in s_Receivers.ToArray())

@@ -125,13 +125,15 @@ namespace LanroRen
         private ImageList relativeEndIcon;
 
         /// <summary>
-        /// Disposes the designer container, which owns the image lists, only on an explicit
-        /// dispose; the base class then releases child controls.
+        /// Disposes the designer container, which owns the image lists, and stops receiving
+        /// broadcast messages only on an explicit dispose; the base class then releases child
+        /// controls.
         /// </summary>
         protected override void Dispose( bool disposing )
         {
             if (disposing)
             {
+                hkMessagePump.RemoveReceiver(new hkMessagePump.Callback(OnMessage));
                 if (components != null) 
                 {
                     components.Dispose();
@@ -464,18 +466,18 @@ namespace LanroRen
             this.chooseItemButton.Click += new System.EventHandler(this.Control_Click);
 
             // Registers for broadcast messages so a loaded or edited config refreshes the
-            // displayed values.
+            // displayed values; Dispose removes the receiver.
             hkMessagePump.AddReceiver(new hkMessagePump.Callback(OnMessage));
         }
 
         /// <summary>
-        /// Refreshes without rebuilding rows for the two config messages, ignores every other
-        /// message, and always returns null.
+        /// Refreshes without rebuilding rows for the two config messages once HookUp has run,
+        /// ignores every other message, and always returns null.
         /// </summary>
         public object OnMessage(object sender, string message, object parm1, object parm2, object parm3)
         {
-            if ((message == "ConfigLoaded") ||
-                (message == "ConfigEdited") )
+            if (((message == "ConfigLoaded") ||
+                (message == "ConfigEdited") ) && (m_Widget != null))
             {
                 UpdateControl(false);
             }
@@ -1150,7 +1152,7 @@ namespace LanroRen
         {
             this.acyclicCheckBox.BackColor = this.acyclicCheckBox.Checked ? ((this.BackColor == Color.FromArgb(255,255,255,255)) ? Color.DarkGray : Color.DimGray) : this.BackColor;
             this.relativeToEndCheckBox.BackColor = this.relativeToEndCheckBox.Checked ? ((this.BackColor == Color.FromArgb(255,255,255,255)) ? Color.DarkGray : Color.DimGray) : this.BackColor;
-            this.acyclicCheckBox.UseVisualStyleBackColor = this.acyclicCheckBox.Checked ? true : false;
+            this.acyclicCheckBox.UseVisualStyleBackColor = this.acyclicCheckBox.Checked ? false : true;
             this.relativeToEndCheckBox.UseVisualStyleBackColor = this.relativeToEndCheckBox.Checked ? false : true;
             base.OnPaint(pea);
         }

@@ -491,7 +491,18 @@ namespace LanroRen.Tests
             trigger.Event.ClearRefs();
             trigger.Event.AddRef(m_Land.ParentNodes);
             hkMessagePump.Broadcast(this, "ConfigLoaded", null, null, null);
-            Assert.Equal("Land", Find<Label>("eventNameTextBox").Text);
+            Label label = Find<Label>("eventNameTextBox");
+            Assert.Equal("Land", label.Text);
+
+            // A disposed panel no longer follows, and one not yet hooked up has nothing to show.
+            m_Panel.Dispose();
+            trigger.Event.ClearRefs();
+            trigger.Event.AddRef(m_Jump.ParentNodes);
+            using (new EventTriggerHelperControl())
+            {
+                hkMessagePump.Broadcast(this, "ConfigLoaded", null, null, null);
+            }
+            Assert.Equal("Land", label.Text);
         }
 
         [Fact]
