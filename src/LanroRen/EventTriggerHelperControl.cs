@@ -92,10 +92,10 @@ namespace LanroRen
         /// Index 0 is the expand image and index 1 the collapse image, chosen in
         /// expandButton_CheckedChanged.
         /// </summary>
-        private ImageList imageList1;
+        private ImageList expandIcon;
         private CheckBox expandButton;
         private Label selectedClips;
-        private FlowLayoutPanel flowLayoutPanel1;
+        private FlowLayoutPanel selectedClipsPanel;
         /// <summary>
         /// Guards relativeToEndCheckBox_CheckedChanged against re-entry while it is already
         /// running.
@@ -115,7 +115,7 @@ namespace LanroRen
         /// Its click opens the payload picker for the main trigger, then copies the result to the
         /// other shared triggers.
         /// </summary>
-        private Button button1;
+        private Button payloadLoadButton;
         private hkLabel payloadNameTextbox;
         /// <summary>
         /// Image 0 is shown when the button is checked and image 1 when it is unchecked, for both
@@ -157,15 +157,15 @@ namespace LanroRen
             this.chooseItemButton = new System.Windows.Forms.Button();
             this.childTable = new System.Windows.Forms.TableLayoutPanel();
             this.expandButton = new System.Windows.Forms.CheckBox();
-            this.imageList1 = new System.Windows.Forms.ImageList(this.components);
+            this.expandIcon = new System.Windows.Forms.ImageList(this.components);
             this.selectedClips = new System.Windows.Forms.Label();
             this.timeSpinner = new CustomControls.hkSpinnerControl();
             this.eventNameTextBox = new CustomControls.hkLabel();
-            this.flowLayoutPanel1 = new System.Windows.Forms.FlowLayoutPanel();
-            this.button1 = new System.Windows.Forms.Button();
+            this.selectedClipsPanel = new System.Windows.Forms.FlowLayoutPanel();
+            this.payloadLoadButton = new System.Windows.Forms.Button();
             this.payloadNameTextbox = new CustomControls.hkLabel();
             ((System.ComponentModel.ISupportInitialize)(this.timeSpinner)).BeginInit();
-            this.flowLayoutPanel1.SuspendLayout();
+            this.selectedClipsPanel.SuspendLayout();
             this.SuspendLayout();
             // 
             // acyclicCheckBox
@@ -246,7 +246,7 @@ namespace LanroRen
             this.expandButton.CheckAlign = System.Drawing.ContentAlignment.MiddleCenter;
             this.expandButton.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F);
             this.expandButton.ImageIndex = 0;
-            this.expandButton.ImageList = this.imageList1;
+            this.expandButton.ImageList = this.expandIcon;
             this.expandButton.Location = new System.Drawing.Point(3, 3);
             this.expandButton.Name = "expandButton";
             this.expandButton.Size = new System.Drawing.Size(18, 18);
@@ -255,12 +255,12 @@ namespace LanroRen
             this.expandButton.UseVisualStyleBackColor = true;
             this.expandButton.CheckedChanged += new System.EventHandler(this.expandButton_CheckedChanged);
             // 
-            // imageList1
+            // expandIcon
             // 
-            this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
-            this.imageList1.TransparentColor = System.Drawing.Color.Transparent;
-            this.imageList1.Images.SetKeyName(0, "ExpandClipEvent.png");
-            this.imageList1.Images.SetKeyName(1, "CollapseClipEvent.png");
+            this.expandIcon.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("expandIcon.ImageStream")));
+            this.expandIcon.TransparentColor = System.Drawing.Color.Transparent;
+            this.expandIcon.Images.SetKeyName(0, "ExpandClipEvent.png");
+            this.expandIcon.Images.SetKeyName(1, "CollapseClipEvent.png");
             // 
             // selectedClips
             // 
@@ -350,25 +350,25 @@ namespace LanroRen
             this.eventNameTextBox.TabIndex = 321;
             this.eventNameTextBox.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
-            // flowLayoutPanel1
+            // selectedClipsPanel
             // 
-            this.flowLayoutPanel1.Controls.Add(this.expandButton);
-            this.flowLayoutPanel1.Controls.Add(this.selectedClips);
-            this.flowLayoutPanel1.Location = new System.Drawing.Point(8, 28);
-            this.flowLayoutPanel1.Name = "flowLayoutPanel1";
-            this.flowLayoutPanel1.Size = new System.Drawing.Size(118, 26);
-            this.flowLayoutPanel1.TabIndex = 331;
+            this.selectedClipsPanel.Controls.Add(this.expandButton);
+            this.selectedClipsPanel.Controls.Add(this.selectedClips);
+            this.selectedClipsPanel.Location = new System.Drawing.Point(8, 28);
+            this.selectedClipsPanel.Name = "selectedClipsPanel";
+            this.selectedClipsPanel.Size = new System.Drawing.Size(118, 26);
+            this.selectedClipsPanel.TabIndex = 331;
             // 
-            // button1
+            // payloadLoadButton
             // 
-            this.button1.FlatAppearance.BorderSize = 0;
-            this.button1.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button1.Image = ((System.Drawing.Image)(resources.GetObject("button1.Image")));
-            this.button1.Location = new System.Drawing.Point(365, 26);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(24, 24);
-            this.button1.TabIndex = 333;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.payloadLoadButton.FlatAppearance.BorderSize = 0;
+            this.payloadLoadButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.payloadLoadButton.Image = ((System.Drawing.Image)(resources.GetObject("payloadLoadButton.Image")));
+            this.payloadLoadButton.Location = new System.Drawing.Point(365, 26);
+            this.payloadLoadButton.Name = "payloadLoadButton";
+            this.payloadLoadButton.Size = new System.Drawing.Size(24, 24);
+            this.payloadLoadButton.TabIndex = 333;
+            this.payloadLoadButton.Click += new System.EventHandler(this.payloadLoadButton_Click);
             // 
             // payloadNameTextbox
             // 
@@ -391,9 +391,9 @@ namespace LanroRen
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.AutoSize = true;
             this.BackColor = System.Drawing.Color.LightGray;
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.payloadLoadButton);
             this.Controls.Add(this.payloadNameTextbox);
-            this.Controls.Add(this.flowLayoutPanel1);
+            this.Controls.Add(this.selectedClipsPanel);
             this.Controls.Add(this.childTable);
             this.Controls.Add(this.chooseItemButton);
             this.Controls.Add(this.relativeToEndCheckBox);
@@ -406,8 +406,8 @@ namespace LanroRen
             this.Size = new System.Drawing.Size(548, 133);
             this.MouseClick += new System.Windows.Forms.MouseEventHandler(this.EventTriggerHelperControl_MouseClick);
             ((System.ComponentModel.ISupportInitialize)(this.timeSpinner)).EndInit();
-            this.flowLayoutPanel1.ResumeLayout(false);
-            this.flowLayoutPanel1.PerformLayout();
+            this.selectedClipsPanel.ResumeLayout(false);
+            this.selectedClipsPanel.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
 
@@ -461,7 +461,7 @@ namespace LanroRen
             // background does.
             this.timeSpinner.Click += new System.EventHandler(this.Control_Click);
             this.eventNameTextBox.Click += new System.EventHandler(this.Control_Click);
-            this.flowLayoutPanel1.Click += new System.EventHandler(this.Control_Click);
+            this.selectedClipsPanel.Click += new System.EventHandler(this.Control_Click);
             this.selectedClips.Click += new System.EventHandler(this.Control_Click);
             this.chooseItemButton.Click += new System.EventHandler(this.Control_Click);
 
@@ -1413,7 +1413,7 @@ namespace LanroRen
         /// trigger, where a null payload leaves them with none. The undo group is opened before the
         /// picker and closed even when the pick is cancelled.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void payloadLoadButton_Click(object sender, EventArgs e)
         {
             hkEventTrigger evTrig = m_Widget.ParentObj as hkEventTrigger;
 

@@ -338,10 +338,10 @@ namespace LanroRen.Tests
         {
             hkEventTrigger[] triggers = { Trigger(0, m_Jump, m_Dust, 0.5f), Trigger(1, m_Jump, null, 0.5f), Trigger(2, m_Jump, m_Dust, 0.5f) };
             Show(triggers);
-            Answer(() => Click(Find<Button>("button1")), Pick(new[] { "Dust", "Sound" }, m_Dust, null));
+            Answer(() => Click(Find<Button>("payloadLoadButton")), Pick(new[] { "Dust", "Sound" }, m_Dust, null));
             Assert.Null(triggers[1].EventPayload.QuickDeref(0));
 
-            Answer(() => Click(Find<Button>("button1")), Pick(new[] { "Dust", "Sound" }, m_Dust, m_Sound));
+            Answer(() => Click(Find<Button>("payloadLoadButton")), Pick(new[] { "Dust", "Sound" }, m_Dust, m_Sound));
             Assert.All(triggers, t => Assert.Same(m_Sound, t.EventPayload.QuickDeref(0)));
             Assert.All(triggers, t => Assert.Equal(1, t.EventPayload.RefCount));
             Assert.Equal("Sound", Find<Label>("payloadNameTextbox").Text);
