@@ -489,7 +489,7 @@ namespace LanroRen
         /// Creates a new ToolTip each time it is called; the first control gets the acyclic text
         /// and the second the relative-to-end text.
         /// </summary>
-        public static void SetAcyclicAndRelativeToEndTooltips(Control b1, Control b2)
+        public static void SetAcyclicAndRelativeToEndTooltips(Control acyclicControl, Control relativeToEndControl)
         {
             System.Windows.Forms.ToolTip toolTip1 = new System.Windows.Forms.ToolTip();
 
@@ -503,8 +503,8 @@ namespace LanroRen
             toolTip1.ShowAlways = true;
 
             // Set up the ToolTip text for the Button and Checkbox.
-            toolTip1.SetToolTip(b1, "Allow trigger to fire on re-loop of clip when on(cyclic trigger)");
-            toolTip1.SetToolTip(b2, "Make time relative to end of clip(relative to end)");
+            toolTip1.SetToolTip(acyclicControl, "Allow trigger to fire on re-loop of clip when on(cyclic trigger)");
+            toolTip1.SetToolTip(relativeToEndControl, "Make time relative to end of clip(relative to end)");
         }
 
         /// <summary>
@@ -533,12 +533,12 @@ namespace LanroRen
         /// Passing true to UpdateControl disposes any existing rows, so hooking up a different
         /// widget never shows rows left from the previous one.
         /// </summary>
-        public void HookUp(TimelineWidget widget, GenericCallback rebuildCallback, Callback updateWidgetCallback, SplitCreationCallback spccallback, GenericCallback nodeSelected)
+        public void HookUp(TimelineWidget widget, GenericCallback rebuildCallback, Callback updateWidgetCallback, SplitCreationCallback splitCreationCallback, GenericCallback nodeSelected)
         {
             m_Widget = widget;
             m_RebuildCallback = rebuildCallback;
             m_UpdateWidgetCallback = updateWidgetCallback;
-            m_SplitCreationCallback = spccallback;
+            m_SplitCreationCallback = splitCreationCallback;
             m_NodeSelected = nodeSelected;
 
             UpdateControl(true);
@@ -702,10 +702,10 @@ namespace LanroRen
         /// </summary>
         private void UpdateMultilistFromTrigger(hkEventTrigger evTrig, EventTriggerControl control)
         {
-            hkEvent evtrig = evTrig.Event.QuickDeref(0);
+            hkEvent evt = evTrig.Event.QuickDeref(0);
             hkCustomEventPayload payload = evTrig.EventPayload.QuickDeref(0);
 
-            control.eventNameTextBox.Text = evtrig == null ? "no event" : evtrig.Name;
+            control.eventNameTextBox.Text = evt == null ? "no event" : evt.Name;
             control.payloadNameTextbox.Text = payload == null ? "no payload" : payload.Name;
             control.payloadNameTextbox.ForeColor = payload == null ? Color.Silver : Color.Black;
 
