@@ -53,7 +53,7 @@ namespace LanroRen
         /// trigger per clip. m_negated mirrors the relative-to-end state and Value is the time the
         /// checkbox handlers make positive or negative.
         /// </summary>
-        private hkClipTimeline.TimelineWidget m_Widget;
+        private TimelineWidget m_Widget;
         private hkLabel eventNameTextBox;
         /// <summary>
         /// Set while this code assigns timeSpinner.Value, so EventSpinnerValueChangedCallback
@@ -689,7 +689,7 @@ namespace LanroRen
             {
                 // Single mode: the label shows the owning clip name, or nothing when the trigger
                 // has no clip parent.
-                selectedClips.Text = "" + GetEventTriggerClipName(evTrig);
+                selectedClips.Text = GetEventTriggerClipName(evTrig);
                 UpdateFromTrigger(evTrig);
             }
         }
@@ -732,7 +732,7 @@ namespace LanroRen
                 if ((s != null) && (s == "Frames"))
                 {
                     int fps = (int)hkDataStore.Config.GetValue("Playback.SamplesPerSecond");
-                    this.timeSpinner.Increment = 1m / (decimal)fps;
+                    this.timeSpinner.Increment = 1m / fps;
                     this.timeSpinner.DecimalPlaces = 0;
                 }
                 else
@@ -800,9 +800,7 @@ namespace LanroRen
                 timeSpinner.DefaultMax = (decimal)m_Widget.realMax;
                 timeSpinner.Maximum = 99999;
                 timeSpinner.Minimum = -99999;
-                // Converting through float first makes the spinner show the stored
-                // single-precision time.
-                timeSpinner.Value = (decimal)(float)evTrig.Time;
+                timeSpinner.Value = (decimal)evTrig.Time;
 
                 spinnerChanging = false;
             }
@@ -963,7 +961,7 @@ namespace LanroRen
                 {
                     // Only the sign is taken from the checkbox: a widget value of 0.4 becomes -0.4
                     // when checked and 0.4 when unchecked.
-                    float val = (relativeToEndCheckBox.Checked) ? -System.Math.Abs(m_Widget.Value) : System.Math.Abs(m_Widget.Value);
+                    float val = (relativeToEndCheckBox.Checked) ? -Math.Abs(m_Widget.Value) : Math.Abs(m_Widget.Value);
 
                     if (m_UpdateWidgetCallback != null)
                     {
@@ -978,7 +976,7 @@ namespace LanroRen
                     if ((s != null) && (s == "Frames"))
                     {
                         int fps = (int)hkDataStore.Config.GetValue("Playback.SamplesPerSecond");
-                        this.timeSpinner.Increment = 1m / (decimal)fps;
+                        this.timeSpinner.Increment = 1m / fps;
                         this.timeSpinner.DecimalPlaces = 0;
                     }
                     else
@@ -1103,7 +1101,7 @@ namespace LanroRen
         {
             if (m_Widget != null)
             {
-                hkUndoSystem.BeginGroup("" + propertyName + " Value Changed");
+                hkUndoSystem.BeginGroup(propertyName + " Value Changed");
 
                 if (m_Widget.ParentObjList != null)
                 {
@@ -1117,7 +1115,7 @@ namespace LanroRen
                     hkRefUtils.SetProp(m_Widget.ParentObj, propertyName, value);
                 }
 
-                hkUndoSystem.EndGroup("" + propertyName + " Value Changed");
+                hkUndoSystem.EndGroup(propertyName + " Value Changed");
             }
         }
 
@@ -1132,13 +1130,11 @@ namespace LanroRen
                 this.expandButton.ImageIndex = 1;
                 this.childTable.Visible = true;
                 this.UpdateControl(false);
-                return;
             }
             else
             {
                 this.expandButton.ImageIndex = 0;
                 this.childTable.Visible = false;
-                return;
             }
         }
 
